@@ -33,11 +33,15 @@ namespace RotoStation
                 return;
             }
             // AutoReset lets each Set release exactly one wait, so every launch attempt raises
-            // ActivateRequested once.
-            using var activate = new System.Threading.EventWaitHandle(
-                false, System.Threading.EventResetMode.AutoReset, ActivateEventName);
+            // ActivateRequested once. Named events exist only on Windows; elsewhere a second
+            // launch just ends.
+            using var activate = OperatingSystem.IsWindows()
+                ? new System.Threading.EventWaitHandle(
+                    false, System.Threading.EventResetMode.AutoReset, ActivateEventName)
+                : null;
             // Runs in the background so it never keeps the process alive. ActivateRequested is
             // raised on this thread, not the UI thread.
+            if (activate != null)
             new System.Threading.Thread(() =>
             {
                 while (activate.WaitOne()) ActivateRequested?.Invoke();

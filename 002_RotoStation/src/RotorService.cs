@@ -46,7 +46,7 @@ namespace RotoStation
             _rotor = s.Backend == RotorBackend.Hamlib
                 ? new HamlibRotator(s.HamlibModel, s.Port, s.Baud, _limits,
                       ModelName(s.HamlibModel), s.Elevation)
-                : new SimulatedRotator(_limits, initial: RotorMath.Clamp(0, _limits));
+                : new SimulatedRotator(_limits, start: RotorMath.Clamp(0, _limits));
             // Elevation is used only when the settings ask for it and the backend implements
             // IElevationRotator.
             _useElevation = s.Elevation && _rotor is IElevationRotator;
@@ -66,7 +66,7 @@ namespace RotoStation
                 // then serve its actual azimuth (and elevation) to whoever asks.
                 _server = new PstServer(s.UdpPort, OnUdpCommand,
                     () => _open ? Heading : null,
-                    getElevation: () => _open && _useElevation ? Elevation : null);
+                    elevation: () => _open && _useElevation ? Elevation : null);
                 UdpStatus = L.F("udp.listening", s.UdpPort);
             }
             catch (System.Net.Sockets.SocketException) { UdpStatus = L.F("udp.busy", s.UdpPort); }
@@ -161,6 +161,27 @@ namespace RotoStation
             return L.T("status.still");
         }
 
+        // Show the heading read back, and drop the target once it is reached
+        // or the antenna has stopped moving.
+        private void OnPosition(double raw)
+        {
+            var t = DateTime.UtcNow;
+            // As for elevation, only a step of at least 0.5° moves the change time.
+            if (_lastRaw == null || Math.Abs(raw - _lastRaw.Value) >= 0.5) _lastChangeAt = t;
+            _raw = _lastRaw = raw;
+            Heading = RotorMath.ToBearing(raw, Limits);
+            if (_targetRaw is double tr
+                && (Math.Abs(raw - tr) <= 1.5
+                    || ((t - _commandAt).TotalSeconds > 4 && (t - _lastChangeAt).TotalSeconds > 4)))
+            {
+                _targetRaw = null;
+                Target = null;
+            }
+            Moving = _targetRaw != null || _elTargetRaw != null;
+            Status = StatusText();
+            StatusIsError = false;
+        }
+
         // Show the elevation read back, and drop the target once it is reached
         // or the antenna has stopped moving.
         private void OnElevation(double el)
@@ -250,8 +271,8 @@ namespace RotoStation
             {
                 // Started without awaiting; each handler catches its own send errors. Any other
                 // command kind is ignored.
-                if (c.Kind == PstCommandKind.TurnAndElevate) _ = TurnAndElevateAsync(c);
-                else if (c.Kind == PstCommandKind.Elevate && c.Elevation is { } el) _ = ElevateToAsync(el, L.T("cmd.network"));
+                if (c.Kind == PstCommandKind.Azimuth) _ = TurnAndElevateAsync(c);
+                else if (c.Kind == PstCommandKind.Elevation && c.Elevation is { } el) _ = ElevateToAsync(el, L.T("cmd.network"));
                 else if (c.Kind == PstCommandKind.Stop) _ = StopAsync(L.T("cmd.network"));
             });
             // Returns at once; the command is only queued to the UI thread.

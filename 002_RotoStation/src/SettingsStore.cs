@@ -78,7 +78,7 @@ public static class SettingsStore
             if (int.TryParse(V("Modello"), System.Globalization.CultureInfo.InvariantCulture, out var m) && m > 1)
             { s.Backend = RotorBackend.Hamlib; s.HamlibModel = m; }
             if (V("Elevazione") == "1") s.Elevation = true;
-            if (V("Porta") is { } pt) s.Port = pt.ToUpperInvariant();
+            if (V("Porta") is { } pt) s.Port = OperatingSystem.IsWindows() ? pt.ToUpperInvariant() : pt;
             if (int.TryParse(V("Velocita"), System.Globalization.CultureInfo.InvariantCulture, out var b) && b >= 0) s.Baud = b;
             // Missing or unknown values give 0 to 360.
             switch (V("Corsa")?.ToLowerInvariant())

@@ -4,7 +4,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using LogBook.Core.Localization;
 using LogBook.Core.Settings;
 using LogBook.Rotator;
-using L = LogBook.Core.Localization.L;
+using L = RotoStation.L;
 
 namespace RotoStation;
 
@@ -270,8 +270,9 @@ public sealed partial class SettingsViewModel : ObservableObject
         var s = App.Settings;
         s.Backend = Hamlib ? RotorBackend.Hamlib : RotorBackend.Simulated;
         if (Model != null) s.HamlibModel = Model.Id;
-        // The port is stored trimmed and upper-case, so " com3 " becomes "COM3".
-        s.Port = (Port ?? "").Trim().ToUpperInvariant();
+        // The port is stored trimmed, and upper-case on Windows, so " com3 " becomes "COM3" there;
+        // elsewhere ports are case-sensitive paths such as /dev/ttyUSB0 and keep their case.
+        s.Port = OperatingSystem.IsWindows() ? (Port ?? "").Trim().ToUpperInvariant() : (Port ?? "").Trim();
         s.Baud = Baud?.Value ?? 0;
         s.Min = min;
         s.Max = max;

@@ -109,6 +109,9 @@ internal static partial class HamlibRot
         _collect = [];
         try
         {
+            // The catalogue is empty until the backends are loaded; level 0 keeps the load quiet.
+            rig_set_debug(0);
+            rot_load_all_backends();
             unsafe
             {
                 rot_list_foreach(&OnModel, IntPtr.Zero);

@@ -94,7 +94,7 @@ public sealed class HamlibRotator : IElevationRotator
         return Math.Round(az, 1);
     }, ct);
 
-    public Task<(double Azimuth, double ElevationDeg)> GetAzElAsync(CancellationToken ct = default) => Run(() =>
+    public Task<(double Azimuth, double Elevation)> GetAzElAsync(CancellationToken ct = default) => Run(() =>
     {
         Check(HamlibRot.rot_get_position(_rot, out var az, out var el));
         _lastEl = el;

@@ -94,7 +94,7 @@ public static class QsoAdifMapper
         {
             Callsign = call,
             QsoStartUtc = start.Value,
-            QsoEndUtc = ParseDateTime(r.Get("QSO_DATE_OFF") ?? r.Get("QSO_DATE"), r.Get("TIME_OFF")),
+            QsoEndUtc = r.Get("TIME_OFF") is null ? null : ParseDateTime(r.Get("QSO_DATE_OFF") ?? r.Get("QSO_DATE"), r.Get("TIME_OFF")),
             FrequencyHz = freqHz ?? 0,
             FrequencyRxHz = ParseMHz(r.Get("FREQ_RX")),
             Band = band,

@@ -33,7 +33,7 @@ public static class AwardEngine
         foreach (var q in qsos)
         {
             // Filters apply before keying, so a skipped QSO adds no state, count or label.
-            if (filter.ModeClass != AwardModeClass.All && ClassOf(q.Mode) != filter.ModeClass)
+            if (filter.ModeClass != AwardModeClass.Mixed && ClassOf(q.Mode) != filter.ModeClass)
                 continue;
             // PropMode is matched to "SAT" ignoring case, so satellite contacts count only when
             // the filter includes them.
@@ -105,9 +105,9 @@ public static class AwardEngine
         // Totals cover every row, so keys outside the universe can push worked past it. Universe
         // is null for open-ended awards.
         return new AwardResult(award, list,
-            worked: list.Count(r => r.State != WorkedState.NotWorked),
-            confirmed: list.Count(r => r.State == WorkedState.Confirmed),
-            universe: award.All?.Count,
+            Worked: list.Count(r => r.State != WorkedState.NotWorked),
+            Confirmed: list.Count(r => r.State == WorkedState.Confirmed),
+            Total: award.All?.Count,
             perBand);
     }
 

@@ -21,4 +21,4 @@ public sealed record AwardResult(
     int Worked,
     int Confirmed,
     int? Total,
-    IReadOnlyList<(int Band, int Worked)> ByBand);
+    IReadOnlyList<(int Worked, int Confirmed)> ByBand);

@@ -166,7 +166,7 @@ public sealed partial class CtyDatabase
             // Prefer the cty.dat entity for the exception's DXCC, then one with
             // the same name; synthesise one from the catalogue otherwise.
             var entity = _byDxcc.GetValueOrDefault(exc.Adif)
-                ?? _byDxcc.Values.FirstOrDefault(e => e.Name.Equals(exc.Entity, StringComparison.OrdinalIgnoreCase))
+                ?? _prefixes.Values.Concat(_exact.Values).Select(r => r.Entity).FirstOrDefault(e => e.Name.Equals(exc.Entity, StringComparison.OrdinalIgnoreCase))
                 ?? FromClubLog(exc);
             int cq = exc.CqZone ?? entity.CqZone;
             // The ITU zone always comes from the entity.

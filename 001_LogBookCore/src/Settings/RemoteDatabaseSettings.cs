@@ -30,7 +30,7 @@ public sealed class LogbookEntry
 
     /// <summary>Are two entries the same log — by kind, local file path or remote host/port/database.</summary>
     public bool SameLog(LogbookEntry o)
-        => Kind == o.Kind && (Kind == DatabaseKind.Local
+        => Kind == o.Kind && (Kind == DatabaseKind.Sqlite
             ? string.Equals(FullPath(SqlitePath), FullPath(o.SqlitePath), StringComparison.OrdinalIgnoreCase)
             : string.Equals(Host, o.Host, StringComparison.OrdinalIgnoreCase) && Port == o.Port
               && string.Equals(Database, o.Database, StringComparison.OrdinalIgnoreCase));
