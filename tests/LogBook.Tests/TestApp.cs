@@ -20,6 +20,20 @@ public static class TestApp
         Environment.SetEnvironmentVariable("ROTOSTATION_DATA", DataFolder);
     }
 
+    /// <summary>A loopback UDP port that is free now, with the one above it free too (PST replies there).</summary>
+    public static int FreeUdpPort()
+    {
+        while (true)
+        {
+            using var probe = new System.Net.Sockets.UdpClient(new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, 0));
+            var port = ((System.Net.IPEndPoint)probe.Client.LocalEndPoint!).Port;
+            if (port >= 65534) continue;
+            try { using var next = new System.Net.Sockets.UdpClient(new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, port + 1)); }
+            catch (System.Net.Sockets.SocketException) { continue; }
+            return port;
+        }
+    }
+
     public static AppBuilder BuildAvaloniaApp() =>
         AppBuilder.Configure<RotoStation.App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
 }
