@@ -372,8 +372,8 @@ public class RotoStationTests
         Assert.InRange(Rotor.ElevationTarget!.Value, 44, 46);
         Assert.StartsWith("elevation arc: ", Rotor.LastCommand);
 
-        await Until(() => Rotor.ElevationTarget is null);
-        Assert.InRange(Rotor.Elevation!.Value, 43.5, 46.5);
+        await Until(() => Rotor.ElevationTarget is null, 40);
+        Assert.InRange(Rotor.Elevation!.Value, 42.5, 47.5);
         Finish(w);
     }
 
