@@ -175,8 +175,9 @@ internal static partial class HamlibRot
     {
         try
         {
-            // A null message pointer falls back to the numeric code.
-            return Marshal.PtrToStringUTF8(rigerror(code))?.Trim() ?? $"errore {code}";
+            // A null message pointer falls back to the numeric code. Newer Hamlib releases put their
+            // debug history before the error text, so only the last line is kept.
+            return Marshal.PtrToStringUTF8(rigerror(code))?.Trim().Split('\n')[^1].Trim() ?? $"errore {code}";
         }
         catch (Exception)
         {

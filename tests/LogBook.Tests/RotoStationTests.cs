@@ -225,7 +225,8 @@ public class RotoStationTests
 
         Start(s => { s.Backend = RotorBackend.Hamlib; s.HamlibModel = 603; s.Port = "/dev/no-such-rotor"; });
         await Until(() => Rotor.StatusIsError);
-        Assert.StartsWith("Cannot open the rotor: /dev/no-such-rotor", Rotor.Status);
+        // The port and Hamlib's one-line error text, without its debug history.
+        Assert.Equal("Cannot open the rotor: /dev/no-such-rotor: IO error", Rotor.Status);
         Assert.False(Rotor.Connected);
         Rotor.Dispose();
     }
