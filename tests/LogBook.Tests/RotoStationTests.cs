@@ -330,7 +330,14 @@ public class RotoStationTests
         Assert.Contains(Texts(w), t => t.StartsWith("F8 ") && t.EndsWith(" 315°"));
 
         await Until(() => Rotor.Heading >= 6);
-        vm.StoreHereCommand.Execute(vm.Presets[7]);
+        // The store goes through the preset button's context menu as MainWindow builds it.
+        var button = w.GetVisualDescendants().OfType<Button>().Single(b => b.DataContext == vm.Presets[7]);
+        button.ContextMenu!.Open(button);
+        var store = button.ContextMenu.Items.OfType<MenuItem>().Single();
+        Dispatcher.UIThread.RunJobs();
+        Assert.True(store.IsEffectivelyEnabled);
+        store.Command!.Execute(store.CommandParameter);
+        button.ContextMenu.Close();
         var stored = vm.Presets[7].Bearing;
         Assert.InRange(stored, 6, 90);
         Assert.Equal(stored, App.Settings.Presets[7].Bearing);
