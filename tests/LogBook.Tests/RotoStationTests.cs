@@ -170,8 +170,6 @@ public class RotoStationTests
         }
         finally { File.Delete(ini); }
 
-        // No other test need have saved the settings (and made their folder) before this one.
-        Directory.CreateDirectory(TestApp.DataFolder);
         File.WriteAllText(SettingsFile, """{ "Presets": [ { "Name": "Home", "Bearing": 33 } ], "Min": 0, "Max": 50, "UdpPort": 80, "Offset": 500, "ElMax": 120 }""");
         var s = RotoStation.SettingsStore.Load();
         Assert.Equal((8, "Home", "P2"), (s.Presets.Count, s.Presets[0].Name, s.Presets[1].Name));

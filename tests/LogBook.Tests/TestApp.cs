@@ -17,6 +17,8 @@ public static class TestApp
     internal static void Init()
     {
         if (Directory.Exists(DataFolder)) Directory.Delete(DataFolder, true);
+        // Made empty here, so a test that writes into it needs no other test to have saved first.
+        Directory.CreateDirectory(DataFolder);
         Environment.SetEnvironmentVariable("ROTOSTATION_DATA", DataFolder);
     }
 
