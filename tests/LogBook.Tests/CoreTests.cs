@@ -34,6 +34,9 @@ public class CoreTests
         var rec = Assert.Single(doc.Records);
         Assert.Equal("K1AB", rec.Get("CALL"));
         Assert.Equal("Müller", rec.Get("name"));
+        // A length in UTF-8 bytes: the emoji is four bytes and the next field stays whole.
+        var emoji = Assert.Single(AdifReader.Parse("<NAME:4>😀<CALL:4>K1AB<EOR>").Records);
+        Assert.Equal(("😀", "K1AB"), (emoji.Get("NAME"), emoji.Get("CALL")));
 
         var text = new StringWriter();
         AdifWriter.Write(text, doc.Records, "1.0", Jan5);
@@ -115,7 +118,7 @@ public class CoreTests
         Assert.Equal((2, 1), (r.ByBand[band.IndexOf("20m")].Worked, r.ByBand[band.IndexOf("20m")].Confirmed));
         Assert.Equal((1, 0), r.ByBand[band.IndexOf("40m")]);
 
-        var cw = AwardEngine.Compute(dxcc, AwardLog(), new AwardFilter(AwardModeClass.Cw, LotwOnly));
+        var cw = AwardEngine.Compute(dxcc, [.. AwardLog(), AwardLog()[1] with { Mode = null }], new AwardFilter(AwardModeClass.Cw, LotwOnly));
         Assert.Equal((1, 1), (cw.Worked, cw.Confirmed));
     }
 
@@ -210,6 +213,7 @@ public class CoreTests
         Assert.Equal(1_296_200, Frequency.ParseToHz("1.296,2"));
         Assert.Null(Frequency.ParseToHz("0"));
         Assert.Equal("144.305,000", Frequency.FormatDisplay(144_305_000));
+        Assert.Equal(472_000, Frequency.ParseToHz(Frequency.FormatDisplay(472_000)));
         Assert.Equal("144.710", Frequency.FormatMHz(144_710_000));
         Assert.Equal("14.0745", Frequency.FormatMHz(14_074_500));
 
@@ -368,6 +372,7 @@ public class CoreTests
         Assert.Equal((WorkedState.Confirmed, WorkedState.Worked, WorkedState.Confirmed), stats.ByService[ConfirmationService.Lotw]);
         Assert.Equal(new BandCell("40m", WorkedState.Confirmed, true), stats.Grid["CW"][3]);
         Assert.True(WorkedStats.Compute("K1AB", "20m", "CW", [], null!).NewOne);
+        Assert.True(WorkedStats.Compute("K1AB", "20m", "CW", [new WorkedQso("K1AB", "20m", null, null, lotw)], []).NewMode);
 
         var index = WorkedIndex.Build([new WorkedIndex.Entry("K1AB", "USA", "20m", "CW", true)]);
         Assert.Equal(SpotNeed.Dupe, index.Judge("k1ab", "USA", "20m", "CW"));

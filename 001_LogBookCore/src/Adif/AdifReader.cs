@@ -80,8 +80,10 @@ public static class AdifReader
         // bytes stops after 6 chars at 7 bytes, which ends right before '<'.
         while (start + take < text.Length && bytes < length)
         {
-            bytes += System.Text.Encoding.UTF8.GetByteCount(text.AsSpan(start + take, 1));
-            take++;
+            // A surrogate pair (an emoji) is one character of four bytes, counted together.
+            int n = char.IsSurrogatePair(text, start + take) ? 2 : 1;
+            bytes += System.Text.Encoding.UTF8.GetByteCount(text.AsSpan(start + take, n));
+            take += n;
         }
 
         // If a multi-byte char straddles the length, bytes overshoots and the char count is used.

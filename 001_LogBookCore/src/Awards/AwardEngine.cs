@@ -33,7 +33,7 @@ public static class AwardEngine
         foreach (var q in qsos)
         {
             // Filters apply before keying, so a skipped QSO adds no state, count or label.
-            if (filter.ModeClass != AwardModeClass.Mixed && ClassOf(q.Mode) != filter.ModeClass)
+            if (filter.ModeClass != AwardModeClass.Mixed && (q.Mode is null || ClassOf(q.Mode) != filter.ModeClass))
                 continue;
             // PropMode is matched to "SAT" ignoring case, so satellite contacts count only when
             // the filter includes them.

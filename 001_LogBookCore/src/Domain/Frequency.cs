@@ -4,7 +4,8 @@ namespace LogBook.Core.Domain;
 
 // Frequency text <-> canonical Hz.
 //
-// The unit rule: a value below 1000 is MHz, a value of 1000 or more is kHz.
+// The unit rule: a value below 1000 is MHz, a value of 1000 or more, or one
+// written with both a dot and a comma, is kHz.
 // So 144.305 and 144305 are both 144.305 MHz. Results at or above 300 GHz
 // are rejected. Kept here, UI-free, so tests and every entry field share
 // one parser.
@@ -15,9 +16,11 @@ public static class Frequency
         if (string.IsNullOrWhiteSpace(text)) return null;
         var s = text.Trim();
         // A comma is the decimal separator; when a string holds both, the
-        // dots are thousands separators and are dropped. Anything
+        // dots are thousands separators and are dropped, and the value is
+        // kHz, as in the display form "0.472,000". Anything
         // non-numeric still fails below.
-        s = s.Contains('.') && s.Contains(',')
+        bool grouped = s.Contains('.') && s.Contains(',');
+        s = grouped
             ? s.Replace(".", "").Replace(',', '.')
             : s.Replace(',', '.');
         // Zero and negative values fail here, as does any text that does not parse.
@@ -25,7 +28,7 @@ public static class Frequency
             || value <= 0) return null;
         // 144.305 gives 144,305,000 Hz and 7074 gives 7,074,000 Hz, but 1296.2 is read as kHz,
         // giving 1,296,200 Hz.
-        var hz = value >= 1000 ? value * 1_000m : value * 1_000_000m;
+        var hz = value >= 1000 || grouped ? value * 1_000m : value * 1_000_000m;
         if (hz <= 0 || hz >= 300_000_000_000m) return null;
         // Math.Round rounds half to even, so 7074.0005 gives 7,074,000 Hz.
         return (long)Math.Round(hz);

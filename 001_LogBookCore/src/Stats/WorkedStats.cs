@@ -70,11 +70,11 @@ public sealed class WorkedStats
         IReadOnlyList<WorkedQso> country, IReadOnlyList<WorkedQso> grid)
     {
         // With no mode, inMode stays empty and NewMode is forced to false. Any mode other than CW
-        // or the phone modes counts as DIG, e.g. "RTTY".
+        // or the phone modes counts as DIG, e.g. "RTTY"; an archived QSO with no mode is in no class.
         string? modeClass = adifMode is null ? null : ModeClass(adifMode);
         // With a null band only QSOs without a band match, and NewBand is forced to false.
         List<WorkedQso> onBand = country.Where(q => q.Band == band).ToList();
-        List<WorkedQso> inMode = country.Where(q => ModeClass(q.Mode) == modeClass).ToList();
+        List<WorkedQso> inMode = country.Where(q => q.Mode is not null && ModeClass(q.Mode) == modeClass).ToList();
         // Each tuple covers all contacts, this band, and this mode class. A QSO counts only if
         // this very service is in its Confirmed set.
         Dictionary<ConfirmationService, (WorkedState, WorkedState, WorkedState)> byService =
@@ -90,7 +90,7 @@ public sealed class WorkedStats
             mc => mc,
             mc => (IReadOnlyList<BandCell>)GridBands.Select(b =>
             {
-                List<WorkedQso> onMode = country.Where(q => q.Band == b && ModeClass(q.Mode) == mc).ToList();
+                List<WorkedQso> onMode = country.Where(q => q.Band == b && q.Mode is not null && ModeClass(q.Mode) == mc).ToList();
                 // The flag is set only when the given call, ignoring case, is among this cell's
                 // QSOs.
                 return new BandCell(b, State(onMode, q => q.Confirmed.Count > 0),
