@@ -44,6 +44,8 @@ public sealed class HamlibRotator : IElevationRotator
     {
         if (!HamlibRot.Available()) throw new RotatorException("libreria Hamlib non trovata");
         HamlibRot.rig_set_debug(0);
+        // Opened again, as after a rotor block: the handle already open is closed and released first.
+        if (_rot != IntPtr.Zero) { HamlibRot.rot_close(_rot); HamlibRot.rot_cleanup(_rot); _rot = IntPtr.Zero; }
         _rot = HamlibRot.rot_init((uint)_model);
         if (_rot == IntPtr.Zero) throw new RotatorException($"modello Hamlib {_model} sconosciuto");
 

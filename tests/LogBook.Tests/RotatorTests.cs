@@ -90,6 +90,22 @@ public class RotatorTests
         Assert.StartsWith("/dev/no-such-rotor: ", e.Message);
     }
 
+    [Fact]
+    public async Task Hamlib_opened_again_releases_the_port_it_held()
+    {
+        var (master, port) = TestApp.OpenPty();
+        try
+        {
+            using var rotor = new HamlibRotator(603, port, 9600, RotorLimits.North360, "x");
+            await rotor.OpenAsync();
+            await rotor.OpenAsync();
+            Assert.Equal(1, TestApp.OpenDescriptors(port));
+            rotor.Dispose();
+            Assert.Equal(0, TestApp.OpenDescriptors(port));
+        }
+        finally { TestApp.close(master); }
+    }
+
     // ---- T4 PstProtocol and PstServer ------------------------------------------------
 
     [Fact]

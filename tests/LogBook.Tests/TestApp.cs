@@ -36,6 +36,24 @@ public static class TestApp
         }
     }
 
+    /// <summary>A pseudo-terminal, held open by its master, as a serial rotor port that opens but never answers.</summary>
+    public static (int Master, string Port) OpenPty()
+    {
+        int master = posix_openpt(2 | 0x100); // O_RDWR | O_NOCTTY
+        if (master < 0 || grantpt(master) != 0 || unlockpt(master) != 0) throw new IOException("no pseudo-terminal");
+        return (master, System.Runtime.InteropServices.Marshal.PtrToStringAnsi(ptsname(master))!);
+    }
+
+    /// <summary>How many of this process's descriptors are open on the path.</summary>
+    public static int OpenDescriptors(string path) =>
+        new DirectoryInfo("/proc/self/fd").GetFiles().Count(f => f.LinkTarget == path);
+
+    [System.Runtime.InteropServices.DllImport("libc")] private static extern int posix_openpt(int flags);
+    [System.Runtime.InteropServices.DllImport("libc")] private static extern int grantpt(int fd);
+    [System.Runtime.InteropServices.DllImport("libc")] private static extern int unlockpt(int fd);
+    [System.Runtime.InteropServices.DllImport("libc")] private static extern IntPtr ptsname(int fd);
+    [System.Runtime.InteropServices.DllImport("libc")] public static extern int close(int fd);
+
     public static AppBuilder BuildAvaloniaApp() =>
         AppBuilder.Configure<RotoStation.App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
 }
