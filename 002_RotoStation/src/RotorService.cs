@@ -72,9 +72,10 @@ namespace RotoStation
             catch (System.Net.Sockets.SocketException) { UdpStatus = L.F("udp.busy", s.UdpPort); }
 
             _loop = new CancellationTokenSource();
-            // The loop gets this rotor as an argument, so a later Start that replaces _rotor
-            // cannot redirect an old loop. StopAll cancels that loop's token.
-            _ = Task.Run(() => LoopAsync(_rotor, _loop.Token));
+            // The loop gets this rotor and token as arguments, read here, so a later Start that
+            // replaces _rotor cannot redirect an old loop. StopAll cancels that loop's token.
+            var rotor = _rotor; var token = _loop.Token;
+            _ = Task.Run(() => LoopAsync(rotor, token));
         }
 
         private static string ModelName(int id)
@@ -138,8 +139,12 @@ namespace RotoStation
                 catch (OperationCanceledException) { break; }
                 catch (Exception ex)
                 {
-                    // A failed read is shown on the panel rather than swallowed.
-                    Ui(() => { Status = L.F("status.readFailed", ex.Message); StatusIsError = true; });
+                    // A failed read is shown on the panel rather than swallowed, and the rotor is
+                    // opened again on the next pass, since its connection may have dropped. A loop
+                    // already stopped leaves the flag to the rotor that replaced it.
+                    if (ct.IsCancellationRequested) break;
+                    _open = false;
+                    Ui(() => { Connected = false; Status = L.F("status.readFailed", ex.Message); StatusIsError = true; });
                 }
                 // Polls every 0.5 s while moving and every 1 s otherwise. Moving is read here off
                 // the UI thread.
@@ -226,9 +231,9 @@ namespace RotoStation
             try
             {
                 // Azimuth and elevation go together so a turn never disturbs
-                // the antenna's height.
+                // the antenna's height; before any read-back, the height is read first.
                 if (_useElevation && _rotor is IElevationRotator el)
-                    await el.SetAzElAsync(raw, _elTargetRaw ?? _lastEl ?? 0).ConfigureAwait(true);
+                    await el.SetAzElAsync(raw, _elTargetRaw ?? _lastEl ?? (await el.GetAzElAsync().ConfigureAwait(true)).Elevation).ConfigureAwait(true);
                 else
                     await _rotor.SetPositionAsync(raw).ConfigureAwait(true);
             }

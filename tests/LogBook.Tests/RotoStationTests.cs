@@ -228,7 +228,19 @@ public class RotoStationTests
         // The port and Hamlib's one-line error text, without its debug history.
         Assert.Equal("Cannot open the rotor: /dev/no-such-rotor: IO error", Rotor.Status);
         Assert.False(Rotor.Connected);
-        Rotor.Dispose();
+
+        // A port that opens but whose rotor never answers: the read failure shows, and the rotor is opened again.
+        var (master, port) = TestApp.OpenPty();
+        try
+        {
+            Start(s => { s.Backend = RotorBackend.Hamlib; s.HamlibModel = 603; s.Port = port; });
+            await Until(() => Rotor.Connected);
+            await Until(() => Rotor.StatusIsError);
+            Assert.Equal(("Cannot read the rotor: Communication timed out", false), (Rotor.Status, Rotor.Connected));
+            await Until(() => Rotor.Connected);
+            Assert.Equal((true, 1), (Rotor.Connected, TestApp.OpenDescriptors(port)));
+        }
+        finally { Rotor.Dispose(); TestApp.close(master); }
     }
 
     // ---- R3 Typed bearing, R6 Reverse, R7 Stop ---------------------------------------
