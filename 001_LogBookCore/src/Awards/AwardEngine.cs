@@ -84,7 +84,7 @@ public static class AwardEngine
         var all = award.All;
         // Universe keys come first, in their given order. Keys the log touches outside it, such as
         // a DXCC number missing from the country data, follow so their QSOs still show.
-        var keySet = award.All is null ? cells.Keys : award.All.Concat(cells.Keys.Where(k => !all!.Contains(k, StringComparer.OrdinalIgnoreCase)));
+        var keySet = all is null ? cells.Keys : all.Concat(cells.Keys.Where(k => !all.Contains(k, StringComparer.OrdinalIgnoreCase)));
         IEnumerable<AwardRow> rows = keySet.Distinct(StringComparer.OrdinalIgnoreCase).Select(k =>
             cells.TryGetValue(k, out var c)
                 ? new AwardRow(k, NameOf(k), c.State, c.Bands, c.Count)
@@ -93,7 +93,7 @@ public static class AwardEngine
         // has an empty label and sorts first.
         rows = award.SortNumeric
             ? rows.OrderBy(r => int.TryParse(r.Key, out var n) ? n : int.MaxValue).ThenBy(r => r.Key)
-            : award.Id == "DXCC"  // alphabetical by country
+            : award.Id == AwardKind.Dxcc  // alphabetical by country
                 ? rows.OrderBy(r => r.Label, StringComparer.CurrentCultureIgnoreCase)
                 : rows.OrderBy(r => r.Key, StringComparer.Ordinal);
 
@@ -128,7 +128,7 @@ public static class AwardEngine
             {
                 // With no country data, All is null, so only the entities the log touches appear,
                 // each with an empty label.
-                Id = "DXCC", Name = "DXCC", DescriptionKey = "award.dxcc", Target = 100,
+                Id = AwardKind.Dxcc, Name = "DXCC", DescriptionKey = "award.dxcc", Target = 100,
                 // Keyed by the DXCC entity number.
                 Key = q => q.Dxcc is > 0 ? q.Dxcc.Value.ToString() : null,
                 Label = k => countries.TryGetValue(k, out var name)
