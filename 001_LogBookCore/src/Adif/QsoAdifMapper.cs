@@ -16,7 +16,7 @@ public static class QsoAdifMapper
     /// <summary>ADIF confirmation field triples per service.</summary>
     private sealed record ServiceFields(
         ConfirmationService Service, string Sent, string Rcvd,
-        string SentDate, string RcvdDate, string? SentVia, string? RcvdVia);
+        string SentDate, string? RcvdDate, string? SentVia, string? RcvdVia);
 
     /// <summary>
     /// Every ConfirmationService value needs a row here, because export looks each confirmation up
@@ -246,7 +246,7 @@ public static class QsoAdifMapper
         foreach (var grp in q.References.GroupBy(x => (x.Program, x.IsMine)))
         {
             // When nothing matches, FirstOrDefault returns the default tuple, whose Field is null.
-            var field = ReferenceFields.FirstOrDefault(f => f.Program == grp.Key.Item1 && f.IsMine == grp.Key.Item2).Field;
+            var field = ReferenceFields.FirstOrDefault(f => f.Program == grp.Key.Program && f.IsMine == grp.Key.IsMine).Field;
             if (field is not null) Set(field, string.Join(",", grp.Select(x => x.Reference)));
         }
 
