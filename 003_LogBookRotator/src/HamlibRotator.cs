@@ -110,10 +110,10 @@ public sealed class HamlibRotator : IElevationRotator
         return 0;
     }, ct);
 
-    public Task SetAzElAsync(double azimuth, double elevationDeg, CancellationToken ct = default) => Run(() =>
+    public Task SetAzElAsync(double azimuth, double elevation, CancellationToken ct = default) => Run(() =>
     {
         // Without elevation support, elevation is always sent as 0.
-        var el = _elevation ? (float)RotorMath.ClampElevation(elevationDeg, _limits) : 0f;
+        var el = _elevation ? (float)RotorMath.ClampElevation(elevation, _limits) : 0f;
         Check(HamlibRot.rot_set_position(_rot, (float)RotorMath.Clamp(azimuth, _limits), el));
         return 0;
     }, ct);

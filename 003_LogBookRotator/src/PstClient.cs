@@ -18,7 +18,7 @@ public sealed class PstClient : IDisposable
     private readonly IPEndPoint _target;
     private readonly SemaphoreSlim _gate = new(1, 1);
 
-    public PstClient(int port = 12000)
+    public PstClient(int port = PstProtocol.DefaultPort)
     {
         _target = new IPEndPoint(IPAddress.Loopback, port);
         PstProtocol.NoConnReset(_udp.Client);
@@ -28,7 +28,7 @@ public sealed class PstClient : IDisposable
     public Task TurnAsync(double bearing) => SendAsync(PstProtocol.Azimuth(bearing));
 
     /// <summary>Ferma la rotazione.</summary>
-    public Task StopAsync() => SendAsync("<PST><STOP>1</STOP></PST>");
+    public Task StopAsync() => SendAsync(PstProtocol.Stop);
 
     public Task ElevateAsync(double elevation) => SendAsync(PstProtocol.Elevation(elevation));
 
@@ -65,7 +65,7 @@ public sealed class PstClient : IDisposable
                 try { _udp.Client.Receive(new byte[512]); }
                 catch (SocketException) { break; }
 
-            await SendAsync("<PST>AZ?</PST>").ConfigureAwait(false);
+            await SendAsync(PstProtocol.Query).ConfigureAwait(false);
             using var stop = new CancellationTokenSource(timeout);
             while (true)
             {

@@ -31,11 +31,11 @@ public static partial class PstProtocol
 
     /// <summary>Risposta "EL:xx" a una query di elevazione.</summary>
     public static string ReplyElevation(double elevation)
-        => "EL:" + Math.Round(elevation).ToString(System.Globalization.CultureInfo.InvariantCulture);
+        => "EL:" + Math.Round(elevation).ToString(CultureInfo.InvariantCulture);
 
     /// <summary>Risposta "AZ:xxx" a una query di azimut.</summary>
     public static string Reply(double bearing)
-        => "AZ:" + Math.Round(RotorMath.Normalize(bearing)).ToString(System.Globalization.CultureInfo.InvariantCulture);
+        => "AZ:" + Math.Round(RotorMath.Normalize(bearing)).ToString(CultureInfo.InvariantCulture);
 
     /// <summary>
     /// Either dot or comma is accepted as the decimal separator, with an optional minus sign. Parse

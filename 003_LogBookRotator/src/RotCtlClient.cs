@@ -29,14 +29,14 @@ namespace LogBook.Rotator
     /// Unanchored, so "EL?" counts anywhere in the input, such as inside "AZ? EL?".
     /// </summary>
     [GeneratedRegex(@"EL\?",                                             RegexOptions.IgnoreCase)]
-    private static partial Regex RX_EL1();
+    private static partial Regex RX_ElQuery();
 
     /// <summary>
     /// Anchored to the start of the whole input, so only a leading "EL:" matches. Trailing text is
     /// ignored: "EL: 45,5 deg" captures "45,5".
     /// </summary>
     [GeneratedRegex(@"^\s*EL\s*:\s*(-?\d+(?:[.,]\d+)?)",                 RegexOptions.IgnoreCase)]
-    private static partial Regex RX_EL2();
+    private static partial Regex RX_ElReply();
 
     // Only matches the STOP command with value 1.
     [GeneratedRegex(@"<STOP>\s*1\s*</STOP>", RegexOptions.IgnoreCase)]
@@ -44,11 +44,11 @@ namespace LogBook.Rotator
 
     // "az?" literal query
     [GeneratedRegex(@"AZ\?",                                             RegexOptions.IgnoreCase)]
-    private static partial Regex RX_AZ1();
+    private static partial Regex RX_AzQuery();
 
     // "AZ: 90" / "AZ: 90.5" at the start of the input
     [GeneratedRegex(@"^\s*AZ\s*:\s*(-?\d+(?:[.,]\d+)?)",                 RegexOptions.IgnoreCase)]
-    private static partial Regex RX_AZ2();
+    private static partial Regex RX_AzReply();
 
     #endregion RX
   }
