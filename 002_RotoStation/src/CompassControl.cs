@@ -163,7 +163,7 @@ public sealed class CompassControl : Control
                 DrawText(ctx, b.ToString(System.Globalization.CultureInfo.InvariantCulture), At(c, r - 28, b), tf, 12, muted);
         }
         foreach (var (label, deg) in new[] { ("N", 0), ("E", 90), ("S", 180), ("W", 270) })
-            DrawText(ctx, label, At(c, r - 30, deg), bold, label == "N" ? 18 : 18, label == "N" ? danger : text);
+            DrawText(ctx, label, At(c, r - 30, deg), bold, 18, label == "N" ? danger : text);
         foreach (var deg in new[] { 0, 90, 180, 270 })
             DrawText(ctx, deg + "°", At(c, r + 16, deg), tf, 11, muted);
 

@@ -67,7 +67,7 @@ namespace RotoStation
                         ? "Segoe UI Variable Text"
                         : System.IO.File.Exists(System.IO.Path.Combine(fonts, "segoeui.ttf"))
                             ? "Segoe UI"
-                            : (string?)null;
+                            : null;
                 // With neither font file present, the default family is left as Inter.
                 if (windowsUI != null)
                     builder = builder.With(new Avalonia.Media.FontManagerOptions { DefaultFamilyName = windowsUI });

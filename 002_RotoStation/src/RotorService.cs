@@ -313,9 +313,8 @@ namespace RotoStation
             Connected = false;
             if (old != null)
             {
-                var r = old;
                 // Errors from closing the old rotor are discarded.
-                _ = Task.Run(() => { try { r.Dispose(); } catch (Exception) { } });
+                _ = Task.Run(() => { try { old.Dispose(); } catch (Exception) { } });
             }
         }
 

@@ -22,7 +22,7 @@ namespace RotoStation
         public double Offset { get; set; } = 0;             // degrees added
         public double ElMax { get; set; } = 90;             // top stop (90 or 180)
         public bool Elevation { get; set; } = false;
-        public int UdpPort { get; set; } = 12000;
+        public int UdpPort { get; set; } = PstProtocol.DefaultPort;
         public bool Topmost { get; set; } = false;
         public string WindowBounds { get; set; } = "";
         public List<Preset> Presets { get; set; } = DefaultPresets();
@@ -53,7 +53,7 @@ namespace RotoStation
             // A span under 90° or over 540° resets to 0–360; for example, 0–600 becomes 0–360.
             if (Max - Min < 90 || Max - Min > 540) { Min = 0; Max = 360; }
             // Ports outside 1024–65534 fall back to 12000.
-            if (UdpPort is < 1024 or > 65534) UdpPort = 12000;
+            if (UdpPort is < 1024 or > 65534) UdpPort = PstProtocol.DefaultPort;
             Offset = System.Math.Clamp(Offset, -180, 180);
             // Any value other than exactly 180 becomes 90, so 120 turns into 90.
             if (ElMax != 180) ElMax = 90;

@@ -4,7 +4,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using LogBook.Core.Localization;
 using LogBook.Core.Settings;
 using LogBook.Rotator;
-using L = RotoStation.L;
 
 namespace RotoStation;
 
@@ -277,7 +276,7 @@ public sealed partial class SettingsViewModel : ObservableObject
         s.Min = min;
         s.Max = max;
         s.Offset = (double)(Offset ?? 0);
-        s.UdpPort = (int)(UdpPort ?? 12000);
+        s.UdpPort = (int)(UdpPort ?? PstProtocol.DefaultPort);
         // Elevation is saved only if the current rotor can elevate.
         s.Elevation = Elevation && CanElevate;
         s.ElMax = ElMax?.Value ?? 90;
