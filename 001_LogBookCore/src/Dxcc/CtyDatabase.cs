@@ -55,10 +55,10 @@ public sealed partial class CtyDatabase
         {
             // The header runs to the end of the line. The prefix list after it runs to the next
             // ';' and may span several lines.
-            int colon = text.IndexOf('\n', i);
-            if (colon < 0) break;
-            string header = text[i..colon].Trim();
-            i = colon + 1;
+            int lineEnd = text.IndexOf('\n', i);
+            if (lineEnd < 0) break;
+            string header = text[i..lineEnd].Trim();
+            i = lineEnd + 1;
             if (header.Length == 0) continue;
             string[] f = header.Split(':');
             // A header needs name, CQ, ITU, continent, latitude, longitude, offset and primary
